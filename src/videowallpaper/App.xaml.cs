@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace VideoWallpaper;
+
+public partial class App : Application
+{
+}
