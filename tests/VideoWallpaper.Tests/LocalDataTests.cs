@@ -26,6 +26,12 @@ public class LocalDataTests
         Assert.Empty(library.Load());
         Assert.False(File.Exists(item.VideoUrl));
         Assert.True(File.Exists(source));
+
+        var index = Path.Combine(appData.Root, "VideoWallpaper", "local-videos", "index.json");
+        File.WriteAllText(index, "[ kaputt");
+        Assert.Throws<System.Text.Json.JsonException>(() => library.Add(source));
+        Assert.Equal("[ kaputt", File.ReadAllText(index));
+        Assert.Single(Directory.GetFiles(Path.GetDirectoryName(index)!));
     }
 
     [Fact]

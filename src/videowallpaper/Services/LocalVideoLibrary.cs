@@ -37,9 +37,10 @@ public class LocalVideoLibrary
         string stored = $"{safeName}_{DateTimeOffset.UtcNow.ToUnixTimeSeconds()}{ext}";
         string dest = Path.Combine(_dir, stored);
 
+        // Ein unlesbarer Index wirft hier, statt beim Speichern alle Einträge zu überschreiben.
+        var entries = LoadEntries(throwOnError: true);
         File.Copy(sourcePath, dest, overwrite: false);
 
-        var entries = LoadEntries();
         var entry = new Entry
         {
             FileName = stored,
@@ -78,7 +79,7 @@ public class LocalVideoLibrary
         public string Title { get; set; } = string.Empty;
     }
 
-    private List<Entry> LoadEntries()
+    private List<Entry> LoadEntries(bool throwOnError = false)
     {
         try
         {
@@ -87,7 +88,7 @@ public class LocalVideoLibrary
                 return JsonSerializer.Deserialize<List<Entry>>(File.ReadAllText(IndexPath)) ?? new();
             }
         }
-        catch { }
+        catch when (!throwOnError) { }
         return new List<Entry>();
     }
 
