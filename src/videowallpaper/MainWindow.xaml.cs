@@ -400,8 +400,7 @@ public partial class MainWindow : Window
             }
             else
             {
-                var url = video.ThumbnailUrl;
-                _ = _thumbnailCache.GetLocalPathAsync(url);   // fire-and-forget
+                _ = _thumbnailCache.GetLocalPathAsync(video.ThumbnailUrl);   // fire-and-forget
             }
         }
     }
@@ -514,8 +513,7 @@ public partial class MainWindow : Window
         }
 
         var surface = new WallpaperSurface();
-        string? debugInfo;
-        var ok = surface.Attach(localPath, monitor.Bounds, out debugInfo);
+        var ok = surface.Attach(localPath, monitor.Bounds, out _);
         if (ok)
         {
             _activeWallpapers[monitor.DeviceName] = surface;
