@@ -14,8 +14,8 @@ public class ThumbnailCacheService
 
     public string? TryGetCachedPath(string thumbnailUrl)
     {
-        var fileName = GetCachePath(thumbnailUrl);
-        return File.Exists(fileName) ? fileName : null;
+        var localPath = GetCachePath(thumbnailUrl);
+        return File.Exists(localPath) ? localPath : null;
     }
 
     public async Task<string> GetLocalPathAsync(string thumbnailUrl)
