@@ -32,7 +32,7 @@ public partial class MainWindow : Window
     private readonly LocalVideoLibrary _localLibrary;
     private readonly UpdateCheckService _updateCheck;
     private readonly AppSettings _settings;
-    // Multi-Monitor-Fix: mehrere WallpaperSurfaces gleichzeitig, je einer pro Monitor.
+    // Mehrere WallpaperSurfaces gleichzeitig, je einer pro Monitor.
     private readonly Dictionary<string, WallpaperSurface> _activeWallpapers = new();
 
     private readonly UserPreferences _preferences;
@@ -449,7 +449,7 @@ public partial class MainWindow : Window
                 await WallpaperConflictService.TerminateAsync(blockers);
             }
 
-            // Multi-Monitor-Fix: die Auswahl gilt nur noch für den ANGEZEIGTEN Monitor — s.
+            // Die Auswahl gilt nur noch für den ANGEZEIGTEN Monitor — s.
             // ShowWallpaper/_activeWallpapers. Ein zweiter Monitor bleibt, wie er ist.
             if (ShowWallpaper(monitor, localPath))
             {
@@ -504,7 +504,7 @@ public partial class MainWindow : Window
 
     private bool ShowWallpaper(MonitorItem monitor, string localPath)
     {
-        // Multi-Monitor-Fix: kein globaler Ein-Surface-Zustand mehr — pro Monitor ein eigenes
+        // Kein globaler Ein-Surface-Zustand mehr — pro Monitor ein eigenes
         // WallpaperSurface/eigener WorkerW-Parent. Ein evtl. vorhandenes auf dem GLEICHEN Monitor
         // wird einfach ersetzt; andere Monitore bleiben unberührt.
         if (_activeWallpapers.TryGetValue(monitor.DeviceName, out var existing))
